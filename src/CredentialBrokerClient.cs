@@ -54,11 +54,15 @@ namespace AutoMate.Communications.CredentialBroker.Client
             Response<string> response;
             try
             {
-                SetAuthenticationHeader();
+                var request = new HttpRequestMessage(HttpMethod.Get, GetUrl(key + "/GetPassword"));
+                SetAuthenticationHeader(request);
 
                 // make the client call and parse the results.
-                var json = await m_Client.GetStringAsync(GetUrl(key + "/GetPassword"));
-                response = JsonConvert.DeserializeObject<Response<string>>(json);
+                using (var reply = await m_Client.SendAsync(request))
+                {
+                    var json = await reply.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    response = JsonConvert.DeserializeObject<Response<string>>(json);
+                }
             }
             catch (Exception e)
             {
@@ -89,20 +93,24 @@ namespace AutoMate.Communications.CredentialBroker.Client
             Response<KeyInfo> response;
             try
             {
-                SetAuthenticationHeader();
+                var request = new HttpRequestMessage(HttpMethod.Get, GetUrl(user + "/GetAllKeys"));
+                SetAuthenticationHeader(request);
 
                 // make the client call and parse the results.
-                var keyInfoJson = await m_Client.GetStringAsync(GetUrl(user + "/GetAllKeys"));
-                response = JsonConvert.DeserializeObject<Response<KeyInfo>>(keyInfoJson);
+                using (var reply = await m_Client.SendAsync(request))
+                {
+                    var keyInfoJson = await reply.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    response = JsonConvert.DeserializeObject<Response<KeyInfo>>(keyInfoJson);
+                }
             }
             catch (Exception e)
             {
                 throw new CredentialBrokerException("Unable to retrieve keys: " + e.Message, e);
             }
 
-            if (response.Result == CredentialRequestStatus.Error)
+            if (response == null || response.Result == CredentialRequestStatus.Error)
             {
-                throw new CredentialBrokerException("Unable to retrieve keys: " + response.Info);
+                throw new CredentialBrokerException("Unable to retrieve keys: " + response?.Info);
             }
 
             return response;
@@ -120,7 +128,10 @@ namespace AutoMate.Communications.CredentialBroker.Client
             return builder.Uri;
         }
 
-        protected void SetAuthenticationHeader()
+        /// <summary>
+        /// Sets the authentication header of the given request, so that calls made at once don't share it.
+        /// </summary>
+        protected void SetAuthenticationHeader(HttpRequestMessage request)
         {
             // get a UTC timestamp of the current time on this computer and salt it.
             string timestamp = APIKEY + DateTime.UtcNow.ToString("yyyy'-'MM'-'dd HH':'mm':'ss'Z'");
@@ -128,7 +139,7 @@ namespace AutoMate.Communications.CredentialBroker.Client
             var apiKeyEncrypted = StringManager.EncryptAES256Salted(timestamp, PASSPHRASE);
 
             // set the authentication header.
-            m_Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", apiKeyEncrypted);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", apiKeyEncrypted);
         }
 
         /// <summary>

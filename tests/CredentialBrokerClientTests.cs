@@ -95,8 +95,9 @@ namespace CredentialBroker.Client.Tests
 
             public string Token()
             {
-                SetAuthenticationHeader();
-                return Http.DefaultRequestHeaders.Authorization.Parameter;
+                var request = new HttpRequestMessage();
+                SetAuthenticationHeader(request);
+                return request.Headers.Authorization.Parameter;
             }
 
             protected override HttpClient InvokeCreateHttpClient() => Http = base.InvokeCreateHttpClient();
